@@ -152,7 +152,7 @@ namespace CyveVo.CSharpIntegration
 			Encoding SourceCodePage = Encoding.ASCII;
 			Encoding DestinationCodePage = Encoding.Unicode;
 
-			var DestinationCodePageBytes = DestinationCodePage.GetBytes(OnlinePlatformUserID);
+			var DestinationCodePageBytes = DestinationCodePage.GetBytes(OnlinePlatformUserID + "\0");
 			var SourceCodePageBytes = Encoding.Convert(DestinationCodePage, SourceCodePage, DestinationCodePageBytes);
 
 			return SetOnlinePlatformUserID((object)SourceCodePageBytes);
