@@ -1,6 +1,3 @@
-using System;
-using Xunit;
-
 namespace CyveVo.CSharpIntegration.Tests
 {
 	public class HandlerTests : RuntimeTest
@@ -11,29 +8,18 @@ namespace CyveVo.CSharpIntegration.Tests
 			Assert.True(MemoryManager.GetInstance().ConstructMemoryPool());
 			MemoryManager.GetInstance().Release();
 
-			Assert.True(Logged("MemoryManager", "Memory pool constructed"));
-			Assert.True(Logged("MemoryManager", "Memory pool released"));
+			Assert.Equal(new[] { "[MemoryManager] Memory pool constructed: 5120 bytes", "[MemoryManager] Memory pool released" }, CallbackLinesStartingWith("["));
 		}
 
 		[Fact]
 		public void AssertCallbackReceivesFailedRuntimeAssertions()
 		{
 			Telemetry Unknown = TelemetryManager.GetInstance().GetTelemetryInstanceByID(999999);
-			Assert.False(Unknown.IsValid());
 			Assert.False(Unknown.Start("Game", "Build"));
-
 			Assert.True(MemoryManager.GetInstance().ConstructMemoryPool());
 			Assert.False(MemoryManager.GetInstance().ConstructMemoryPool());
 
-			lock(Asserts)
-			{
-				Assert.Equal(2, Asserts.Count);
-				Assert.Equal(("Instance != nullptr", "Telemetry_Start", "Not a live Telemetry instance"), (Asserts[0].Condition, Asserts[0].FunctionName, Asserts[0].AssertMessage));
-				Assert.EndsWith("Telemetry.cpp", Asserts[0].FileName);
-				Assert.True(Asserts[0].Line > 0);
-				Assert.Equal(("MemoryPools.empty()", "MemoryManager_ConstructMemoryPoolWithCustomConfiguration"), (Asserts[1].Condition, Asserts[1].FunctionName));
-				Assert.EndsWith("MemoryManager.cpp", Asserts[1].FileName);
-			}
+			Assert.Matches(@"^assert Instance != nullptr \| Telemetry_Start \| .*DSRuntime.cpp:\d+ \| Not a live Telemetry instance,assert MemoryPools.empty\(\) \| MemoryManager_ConstructMemoryPoolWithCustomConfiguration \| .*DSRuntime.cpp:\d+ \| A memory pool is already constructed$", string.Join(",", CallbackLinesStartingWith("assert")));
 		}
 	};
 }

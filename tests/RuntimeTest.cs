@@ -1,6 +1,4 @@
-using System;
-using System.Collections.Generic;
-using Xunit;
+using System.Collections.Concurrent;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -9,47 +7,23 @@ namespace CyveVo.CSharpIntegration.Tests
 	// Collects the runtime's log lines and assertions, and leaves no instance or pool behind a test.
 	public class RuntimeTest : IDisposable
 	{
-		protected static readonly List<(string Channel, string Message)> LogLines = new List<(string, string)>();
-		protected static readonly List<(string Condition, string FunctionName, string FileName, uint Line, string AssertMessage)> Asserts = new List<(string, string, string, uint, string)>();
-
-		private static readonly LogHandler.LogDelegate LogCallback = (Channel, Message) =>
-		{
-			lock(LogLines)
-			{
-				LogLines.Add((Channel, Message));
-			}
-		};
-		private static readonly AssertHandler.AssertDelegate AssertCallback = (Condition, FunctionName, FileName, Line, AssertMessage) =>
-		{
-			lock(Asserts)
-			{
-				Asserts.Add((Condition, FunctionName, FileName, Line, AssertMessage));
-			}
-		};
+		private static readonly ConcurrentQueue<string> CallbackLines = new ConcurrentQueue<string>();
+		private static readonly LogHandler.LogDelegate LogCallback = (Channel, Message) => CallbackLines.Enqueue($"[{Channel}] {Message}");
+		private static readonly AssertHandler.AssertDelegate AssertCallback = (Condition, FunctionName, FileName, Line, AssertMessage) => CallbackLines.Enqueue($"assert {Condition} | {FunctionName} | {FileName}:{Line} | {AssertMessage}");
 
 		protected RuntimeTest()
 		{
-			// Wrappers left by earlier tests destroy their native instances when finalized: let them go first.
+			// Wrappers of earlier tests destroy their native instances when finalized.
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 			LogHandler.GetInstance().SetGlobalLogCallback(LogCallback);
 			AssertHandler.GetInstance().SetGlobalAssertCallback(AssertCallback);
-			lock(LogLines)
-			{
-				LogLines.Clear();
-			}
-			lock(Asserts)
-			{
-				Asserts.Clear();
-			}
+			CallbackLines.Clear();
 		}
 
-		protected static bool Logged(string Channel, string MessagePart)
+		protected static string[] CallbackLinesStartingWith(string Start)
 		{
-			lock(LogLines)
-			{
-				return LogLines.Exists(Line => Line.Channel == Channel && Line.Message.Contains(MessagePart));
-			}
+			return CallbackLines.Where(Line => Line.StartsWith(Start)).ToArray();
 		}
 
 		public void Dispose()

@@ -1,24 +1,16 @@
-// Stand-in for the telemetry servers, for the example and the tests: it keeps and prints each telemetry
-// record posted over HTTP, answers start with the user's configuration, and echoes stream messages over TCP and UDP.
-using System;
-using System.Collections.Generic;
+// Stand-in for the telemetry servers: keeps and prints the records, and echoes stream messages.
 using System.Collections.Specialized;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace CyveVo.Stubs
 {
-	public class TelemetryServer
+	public class TelemetryServer : IDisposable
 	{
-		public readonly List<(string Kind, NameValueCollection Headers, string Body)> Records = new List<(string, NameValueCollection, string)>();
+		public readonly List<(string Kind, NameValueCollection Headers, string Body)> Records = new();
 
-		private static readonly string[] HeaderNames = { "GameID", "BuildID", "SessionID", "OnlinePlatform", "UserID", "Key" };
 		private readonly string ConfigurationFile;
 		private readonly HttpListener HttpListener = new HttpListener();
 		private readonly TcpListener StreamTcpListener;
@@ -27,7 +19,7 @@ namespace CyveVo.Stubs
 		public static void Main(string[] Arguments)
 		{
 			new TelemetryServer(int.Parse(Arguments[0]), int.Parse(Arguments[1]), Arguments[2]);
-			Console.WriteLine($"TelemetryServer: HTTP on http://localhost:{Arguments[0]}/, streams on port {Arguments[1]}");
+			Console.WriteLine("TelemetryServer: listening");
 			Thread.Sleep(Timeout.Infinite);
 		}
 
@@ -44,7 +36,7 @@ namespace CyveVo.Stubs
 			Task.Run(ServeUdp);
 		}
 
-		public void Stop()
+		public void Dispose()
 		{
 			HttpListener.Close();
 			StreamTcpListener.Stop();
@@ -63,24 +55,21 @@ namespace CyveVo.Stubs
 				{
 					Records.Add((Kind, Headers, Body));
 				}
-				Console.WriteLine($"record {Kind}: {string.Join(" ", HeaderNames.Select(Name => $"{Name}={Headers[Name]}"))} Body={Body}");
+				Console.WriteLine($"record {Kind}: {string.Join(" ", new[] { "GameID", "BuildID", "SessionID", "OnlinePlatform", "UserID", "Key" }.Select(Name => $"{Name}={Headers[Name]}"))} Body={Body}");
 
-				string Reply = (Kind == "start") ? GetUserConfiguration(Headers["UserID"]) : "";
-				Context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(Reply));
+				// Start is answered with the configuration file's member named by the user ID, else its default member.
+				if(Kind == "start")
+				{
+					using JsonDocument Configuration = JsonDocument.Parse(File.ReadAllText(ConfigurationFile));
+					JsonElement UserConfiguration;
+					if(!Configuration.RootElement.TryGetProperty(Headers["UserID"] ?? "default", out UserConfiguration))
+					{
+						UserConfiguration = Configuration.RootElement.GetProperty("default");
+					}
+					Context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(UserConfiguration.GetRawText()));
+				}
 				Context.Response.Close();
 			}
-		}
-
-		// The configuration file's member named by the user ID, else its default member.
-		private string GetUserConfiguration(string UserID)
-		{
-			using JsonDocument Configuration = JsonDocument.Parse(File.ReadAllText(ConfigurationFile));
-			JsonElement UserConfiguration;
-			if(!Configuration.RootElement.TryGetProperty(UserID ?? "default", out UserConfiguration))
-			{
-				UserConfiguration = Configuration.RootElement.GetProperty("default");
-			}
-			return UserConfiguration.GetRawText();
 		}
 
 		private async Task ServeTcp()
