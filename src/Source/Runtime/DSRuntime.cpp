@@ -295,7 +295,7 @@ public:
 	{
 		if(!bStarted || bTerminated || IsEmpty(Key))
 		{
-			Log("Telemetry", "Refused a %s record: not started, terminated, or no key", Kind);
+			Log("Telemetry", "Refused the %s record: not started, terminated, or no key", Kind);
 			return false;
 		}
 		TelemetryRecord NewRecord = { Kind, Key, Data != nullptr ? Data : "" };
