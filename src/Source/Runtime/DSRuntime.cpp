@@ -512,6 +512,7 @@ static int DestroyInstance(std::map<uint64_t, Type*>& Instances, Type* Instance)
 	MemoryFree(Instance);
 	return 1;
 }
+
 DS_EXPORT void* TelemetryManager_CreateTelemetryInstance()
 {
 	return CreateInstance(TelemetryInstances, NextTelemetryID);
