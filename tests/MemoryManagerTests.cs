@@ -26,7 +26,7 @@ namespace CyveVo.CSharpIntegration.Tests
 			Assert.Contains(HeapBytes, Byte => Byte != 0);
 			Assert.True(Manager.DestroyTelemetryStreamInstance(Stream));
 			TelemetryStream FreedBlock = Manager.CreateTelemetryStreamInstance();
-			Assert.True(FreedBlock.IsValid());
+			Assert.True(FreedBlock.IsValid() && !Stream.IsValid());
 
 			Manager.Release();
 			Memory.Release();

@@ -7,21 +7,23 @@ namespace CyveVo.CSharpIntegration.Tests
 	// Collects the runtime's log lines and assertions, and leaves no instance or pool behind a test.
 	public class RuntimeTest : IDisposable
 	{
-		private static readonly ConcurrentQueue<string> CallbackLines = new ConcurrentQueue<string>();
-		private static readonly LogHandler.LogDelegate LogCallback = (Channel, Message) => CallbackLines.Enqueue($"[{Channel}] {Message}");
-		private static readonly AssertHandler.AssertDelegate AssertCallback = (Condition, FunctionName, FileName, Line, AssertMessage) => CallbackLines.Enqueue($"assert {Condition} | {FunctionName} | {FileName}:{Line} | {AssertMessage}");
+		private readonly ConcurrentQueue<string> CallbackLines = new ConcurrentQueue<string>();
 
 		protected RuntimeTest()
 		{
-			// Wrappers of earlier tests destroy their native instances when finalized.
+			void SetCallbacks()
+			{
+				LogHandler.GetInstance().SetGlobalLogCallback((Channel, Message) => CallbackLines.Enqueue($"[{Channel}] {Message}"));
+				AssertHandler.GetInstance().SetGlobalAssertCallback((Condition, FunctionName, FileName, Line, AssertMessage) => CallbackLines.Enqueue($"assert {Condition} | {FunctionName} | {FileName}:{Line} | {AssertMessage}"));
+			}
+			// Only the handlers keep the callbacks alive; wrappers of earlier tests are finalized.
+			SetCallbacks();
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
-			LogHandler.GetInstance().SetGlobalLogCallback(LogCallback);
-			AssertHandler.GetInstance().SetGlobalAssertCallback(AssertCallback);
 			CallbackLines.Clear();
 		}
 
-		protected static string[] CallbackLinesStartingWith(string Start)
+		protected string[] CallbackLinesStartingWith(string Start)
 		{
 			return CallbackLines.Where(Line => Line.StartsWith(Start)).ToArray();
 		}

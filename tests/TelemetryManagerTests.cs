@@ -22,6 +22,7 @@ namespace CyveVo.CSharpIntegration.Tests
 			Assert.True(Manager.DestroyTelemetryInstanceByID(FirstID));
 			Telemetry Destroyed = Manager.GetTelemetryInstanceByID(FirstID);
 			Assert.False(Destroyed.IsValid() || Manager.DestroyTelemetryInstanceByID(FirstID));
+			Assert.True(Manager.DestroyTelemetryInstance(Second) && !Second.IsValid());
 
 			Manager.Release();
 			TelemetryStream Released = Manager.GetTelemetryStreamInstanceByID(SecondStreamID);

@@ -14,8 +14,9 @@ namespace CyveVo.CSharpIntegration.Tests
 			Assert.True(HTTPManager.GetInstance().Initialize(true) && OnlinePlatformManager.GetInstance().Initialize(true));
 			Assert.True(Session.SetOnlinePlatformIdentifier("Steam") && Session.SetOnlinePlatformUserID("Player42"));
 			string UserConfiguration = null;
-			Telemetry.OnUserSpecificConfigurationAvailableDelegate Callback = Configuration => UserConfiguration = Configuration;
-			Session.SetOnUserSpecificConfigurationAvailableCallback(Callback);
+			void SetCallback() => Session.SetOnUserSpecificConfigurationAvailableCallback(Configuration => UserConfiguration = Configuration);
+			SetCallback();
+			GC.Collect();
 
 			Assert.True(Session.Start("Game", "Build"));
 			Assert.True(Session.SetStateSerialized("Level", "1") && Session.SubmitSerialized("Score", "10") && Session.SubmitSerialized("Score", "20"));
@@ -24,7 +25,6 @@ namespace CyveVo.CSharpIntegration.Tests
 			Assert.Equal(4, Server.Records.Count);
 			Session.Resume();
 			Session.Release();
-			GC.KeepAlive(Callback);
 
 			Assert.Equal("{ \"SampleRate\": 0.5, \"Difficulty\": \"Hard\" }", UserConfiguration);
 			Assert.Equal(new[] { "start", "state Level 1", "event Score 10", "event Score 20", "event Score 30", "end" }, Server.Records.Select(Record => $"{Record.Kind} {Record.Headers["Key"]} {Record.Body}".Trim()));

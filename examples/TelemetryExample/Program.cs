@@ -1,17 +1,13 @@
 // A session and a TCP stream against stubs/TelemetryServer: TelemetryExample <StreamHost> <StreamPort>
 using CyveVo.CSharpIntegration;
 
-// The runtime keeps only function pointers: keep the delegates alive.
-LogHandler.LogDelegate LogCallback = (Channel, Message) => Console.WriteLine($"log [{Channel}] {Message}");
-AssertHandler.AssertDelegate AssertCallback = (Condition, FunctionName, FileName, Line, AssertMessage) => Console.WriteLine($"assert {Condition}: {AssertMessage}");
-Telemetry.OnUserSpecificConfigurationAvailableDelegate ConfigurationCallback = Configuration => Console.WriteLine($"user configuration: {Configuration}");
-LogHandler.GetInstance().SetGlobalLogCallback(LogCallback);
-AssertHandler.GetInstance().SetGlobalAssertCallback(AssertCallback);
+LogHandler.GetInstance().SetGlobalLogCallback((Channel, Message) => Console.WriteLine($"log [{Channel}] {Message}"));
+AssertHandler.GetInstance().SetGlobalAssertCallback((Condition, FunctionName, FileName, Line, AssertMessage) => Console.WriteLine($"assert {Condition}: {AssertMessage}"));
 
 Console.WriteLine($"pool: {MemoryManager.GetInstance().ConstructMemoryPool()}, HTTP: {HTTPManager.GetInstance().Initialize(true)}, platform: {OnlinePlatformManager.GetInstance().Initialize(true)}");
 Telemetry Session = TelemetryManager.GetInstance().CreateTelemetryInstance();
 Console.WriteLine($"identity: {Session.SetOnlinePlatformIdentifier("Steam")} {Session.SetOnlinePlatformUserID("Player42")}");
-Session.SetOnUserSpecificConfigurationAvailableCallback(ConfigurationCallback);
+Session.SetOnUserSpecificConfigurationAvailableCallback(Configuration => Console.WriteLine($"user configuration: {Configuration}"));
 Console.WriteLine($"start: {Session.Start("ExampleGame", "1.0")}, state: {Session.SetStateSerialized("Level", "{\"Name\":\"Harbour\"}")}, event: {Session.SubmitSerialized("Score", "10")}");
 Session.Pause();
 Console.WriteLine($"paused: {Session.IsPaused()}, event: {Session.SubmitSerialized("Score", "20")}");
@@ -27,4 +23,3 @@ Console.WriteLine($"received: {System.Text.Encoding.UTF8.GetString(Buffer, 0, Ma
 Session.Release();
 TelemetryManager.GetInstance().Release();
 MemoryManager.GetInstance().Release();
-GC.KeepAlive((LogCallback, AssertCallback, ConfigurationCallback));

@@ -57,12 +57,11 @@ namespace CyveVo.Stubs
 				}
 				Console.WriteLine($"record {Kind}: {string.Join(" ", new[] { "GameID", "BuildID", "SessionID", "OnlinePlatform", "UserID", "Key" }.Select(Name => $"{Name}={Headers[Name]}"))} Body={Body}");
 
-				// Start is answered with the configuration file's member named by the user ID, else its default member.
+				// Start is answered with the user ID's configuration, else the default one.
 				if(Kind == "start")
 				{
 					using JsonDocument Configuration = JsonDocument.Parse(File.ReadAllText(ConfigurationFile));
-					JsonElement UserConfiguration;
-					if(!Configuration.RootElement.TryGetProperty(Headers["UserID"] ?? "default", out UserConfiguration))
+					if(!Configuration.RootElement.TryGetProperty(Headers["UserID"] ?? "default", out JsonElement UserConfiguration))
 					{
 						UserConfiguration = Configuration.RootElement.GetProperty("default");
 					}

@@ -33,7 +33,10 @@ namespace CyveVo.CSharpIntegration
 
 		public void SetGlobalAssertCallback(AssertHandler.AssertDelegate AssertCallbackDelegate)
 		{
+			GlobalAssertCallbackDelegate = AssertCallbackDelegate;
 			AssertHandler_SetGlobalAssertCallback(Marshal.GetFunctionPointerForDelegate(AssertCallbackDelegate));
 		}
+
+		private AssertHandler.AssertDelegate GlobalAssertCallbackDelegate;
 	};
 }

@@ -32,7 +32,10 @@ namespace CyveVo.CSharpIntegration
 
 		public void SetGlobalLogCallback(LogHandler.LogDelegate LogCallbackDelegate)
 		{
+			GlobalLogCallbackDelegate = LogCallbackDelegate;
 			LogHandler_SetGlobalLogCallback(Marshal.GetFunctionPointerForDelegate(LogCallbackDelegate));
 		}
+
+		private LogHandler.LogDelegate GlobalLogCallbackDelegate;
 	};
 }

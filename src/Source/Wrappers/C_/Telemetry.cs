@@ -169,6 +169,7 @@ namespace CyveVo.CSharpIntegration
 
 		public void SetOnUserSpecificConfigurationAvailableCallback(OnUserSpecificConfigurationAvailableDelegate OnUserSpecificConfigurationAvailableCallbackDelegate)
 		{
+			OnUserSpecificConfigurationAvailableCallback = OnUserSpecificConfigurationAvailableCallbackDelegate;
 			Telemetry_SetOnUserSpecificConfigurationAvailableCallback(TelemetryImplIntPtr, Marshal.GetFunctionPointerForDelegate(OnUserSpecificConfigurationAvailableCallbackDelegate));
 		}
 
@@ -177,7 +178,8 @@ namespace CyveVo.CSharpIntegration
 			return (TelemetryImplIntPtr != IntPtr.Zero) ? true : false;
 		}
 
-		private IntPtr TelemetryImplIntPtr;
+		internal IntPtr TelemetryImplIntPtr;
+		private OnUserSpecificConfigurationAvailableDelegate OnUserSpecificConfigurationAvailableCallback;
 	};
 
 }

@@ -82,7 +82,7 @@ namespace CyveVo.CSharpIntegration
 			// We shouldn't call TelemetryManager_DestroyTelemetryStreamInstance because TelemetryStream does that automatically.
 			// Sonce the TelemetryStreamInstance is also responsible to release the IntPtr.
 			bool bResult = TelemetryManager_DestroyTelemetryStreamInstanceByID(TelemetryStreamInstance.GetTelemetryStreamInstanceID());
-			TelemetryStreamInstance = null; // It must be released by C++ code. It's just nullifies C# object.
+			TelemetryStreamInstance.TelemetryStreamImplIntPtr = IntPtr.Zero; // It must be released by C++ code. It's just nullifies C# object.
 
 			return bResult;
 		}
@@ -114,7 +114,10 @@ namespace CyveVo.CSharpIntegration
 			// We shouldn't call TelemetryManager_DestroyTelemetryInstance because Telemetry does that automatically.
 			// Sonce the TelemetryInstance is also responsible to release the IntPtr.
 
-			return TelemetryManager_DestroyTelemetryInstanceByID(TelemetryInstance.GetTelemetryInstanceID());
+			bool bResult = TelemetryManager_DestroyTelemetryInstanceByID(TelemetryInstance.GetTelemetryInstanceID());
+			TelemetryInstance.TelemetryImplIntPtr = IntPtr.Zero;
+
+			return bResult;
 		}
 
 		public void Release()

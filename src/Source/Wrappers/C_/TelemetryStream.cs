@@ -81,7 +81,7 @@ namespace CyveVo.CSharpIntegration
 			return (TelemetryStreamImplIntPtr != IntPtr.Zero) ? true : false;
 		}
 
-		private IntPtr TelemetryStreamImplIntPtr;
+		internal IntPtr TelemetryStreamImplIntPtr;
 	};
 
 }
