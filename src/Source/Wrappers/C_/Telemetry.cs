@@ -54,9 +54,9 @@ namespace CyveVo.CSharpIntegration
 		[DllImport(DLLName, CallingConvention = CallingConvention.Cdecl)]
 		static extern bool TelemetryManager_DestroyTelemetryInstanceByID(UInt64 TelemetryInstanceID);
 
-		public Telemetry(IntPtr InTelmetryImplIntPtr)
+		public Telemetry(IntPtr InTelemetryImplIntPtr)
 		{
-			TelemetryImplIntPtr = InTelmetryImplIntPtr;
+			TelemetryImplIntPtr = InTelemetryImplIntPtr;
 		}
 
 		~Telemetry()
