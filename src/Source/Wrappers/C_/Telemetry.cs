@@ -155,7 +155,7 @@ namespace CyveVo.CSharpIntegration
 			var DestinationCodePageBytes = DestinationCodePage.GetBytes(OnlinePlatformUserID + "\0");
 			var SourceCodePageBytes = Encoding.Convert(DestinationCodePage, SourceCodePage, DestinationCodePageBytes);
 
-			return SetOnlinePlatformUserID((object)SourceCodePageBytes);
+			return SetOnlinePlatformUserID(SourceCodePageBytes);
 		}
 
 		public bool SetOnlinePlatformUserID(object OnlinePlatformUserID)
@@ -175,7 +175,7 @@ namespace CyveVo.CSharpIntegration
 
 		public bool IsValid()
 		{
-			return (TelemetryImplIntPtr != IntPtr.Zero) ? true : false;
+			return TelemetryImplIntPtr != IntPtr.Zero;
 		}
 
 		internal IntPtr TelemetryImplIntPtr;

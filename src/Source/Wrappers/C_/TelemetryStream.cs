@@ -78,7 +78,7 @@ namespace CyveVo.CSharpIntegration
 
 		public bool IsValid()
 		{
-			return (TelemetryStreamImplIntPtr != IntPtr.Zero) ? true : false;
+			return TelemetryStreamImplIntPtr != IntPtr.Zero;
 		}
 
 		internal IntPtr TelemetryStreamImplIntPtr;
