@@ -149,13 +149,13 @@ namespace CyveVo.CSharpIntegration
 
 		public bool SetOnlinePlatformUserID(string OnlinePlatformUserID)
 		{
-			Encoding SourceCodePage = Encoding.ASCII;
-			Encoding DestinationCodePage = Encoding.Unicode;
+			Encoding DestinationCodePage = Encoding.ASCII;
+			Encoding SourceCodePage = Encoding.Unicode;
 
-			var DestinationCodePageBytes = DestinationCodePage.GetBytes(OnlinePlatformUserID + "\0");
-			var SourceCodePageBytes = Encoding.Convert(DestinationCodePage, SourceCodePage, DestinationCodePageBytes);
+			var SourceCodePageBytes = SourceCodePage.GetBytes(OnlinePlatformUserID + "\0");
+			var DestinationCodePageBytes = Encoding.Convert(SourceCodePage, DestinationCodePage, SourceCodePageBytes);
 
-			return SetOnlinePlatformUserID(SourceCodePageBytes);
+			return SetOnlinePlatformUserID(DestinationCodePageBytes);
 		}
 
 		public bool SetOnlinePlatformUserID(object OnlinePlatformUserID)
