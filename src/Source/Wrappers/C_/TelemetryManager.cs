@@ -80,7 +80,7 @@ namespace CyveVo.CSharpIntegration
 			}
 
 			// We shouldn't call TelemetryManager_DestroyTelemetryStreamInstance because TelemetryStream does that automatically.
-			// Sonce the TelemetryStreamInstance is also responsible to release the IntPtr.
+			// Since the TelemetryStreamInstance is also responsible to release the IntPtr.
 			bool bResult = TelemetryManager_DestroyTelemetryStreamInstanceByID(TelemetryStreamInstance.GetTelemetryStreamInstanceID());
 			TelemetryStreamInstance.TelemetryStreamImplIntPtr = IntPtr.Zero; // It must be released by C++ code. It's just nullifies C# object.
 
@@ -112,7 +112,7 @@ namespace CyveVo.CSharpIntegration
 			}
 
 			// We shouldn't call TelemetryManager_DestroyTelemetryInstance because Telemetry does that automatically.
-			// Sonce the TelemetryInstance is also responsible to release the IntPtr.
+			// Since the TelemetryInstance is also responsible to release the IntPtr.
 
 			bool bResult = TelemetryManager_DestroyTelemetryInstanceByID(TelemetryInstance.GetTelemetryInstanceID());
 			TelemetryInstance.TelemetryImplIntPtr = IntPtr.Zero;
